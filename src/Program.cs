@@ -19,6 +19,7 @@ namespace GalvaTo
         {
 
             Thread t = new Thread(new ParameterizedThreadStart(get_time));
+            t.IsBackground = true;
             t.Start();
 
 

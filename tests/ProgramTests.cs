@@ -67,5 +67,18 @@ namespace GalvaTo.Tests
         {
             Assert.Contains("Msg: Bye!", Ended(Start(NewFolder(Settings), "n")));
         }
+
+        [Fact]
+        public void OtherAnswerIsEchoedAndEndsAfterEnter()
+        {
+            string output = Ended(Start(NewFolder(Settings), "maybe\n"));
+            Assert.Contains("[Y/n]maybe", output);
+        }
+
+        [Fact]
+        public void MissingSettingsPrintErrorAndEndAfterEnter()
+        {
+            Assert.Contains("ERROR:   Unable to read Settings.json", Ended(Start(NewFolder(null), "")));
+        }
     }
 }
