@@ -163,11 +163,12 @@ namespace GalvaTo
             process.StartInfo.RedirectStandardError = true;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
+            process.BeginErrorReadLine();
             // The command goes to cmd.exe through standard input; the trailing "&exit" ends the
             // shell so that ReadToEnd and WaitForExit can return.
             process.StandardInput.WriteLine(strInput + "&exit");
             process.StandardInput.AutoFlush = true;
-            // Only standard output is read; standard error is redirected but never drained.
+            // Standard error is drained in the background and dropped; standard output is read here.
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             process.Close();

@@ -46,10 +46,12 @@ namespace GalvaTo.Tests
             return p.StandardOutput.ReadToEnd();
         }
 
-        [Fact]
-        public void YesRunsTheCommandEveryTimeGapWithTheTime()
+        [Theory]
+        [InlineData(Settings)]
+        [InlineData("{\"cmd\": \"seq 50000 > /dev/stderr; echo template > template.txt\", \"time_gap\": 300}")]
+        public void YesRunsTheCommandEveryTimeGapWithTheTime(string settings)
         {
-            string dir = NewFolder(Settings);
+            string dir = NewFolder(settings);
             Process p = Start(dir, "y");
             Thread.Sleep(3000);
             p.Kill(true);
