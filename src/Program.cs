@@ -138,9 +138,7 @@ namespace GalvaTo
                     using (JsonTextReader reader = new JsonTextReader(sr))
                     {
                         JObject jObject = (JObject)JToken.ReadFrom(reader);
-                        string cmdValue = jObject[key].ToString();
-
-                        return cmdValue;
+                        return jObject[key].ToString();
                     }
                 }
 
